@@ -1,0 +1,65 @@
+using FenviTec.Publisher.Data.DataEntities;
+using FenviTec.Publisher.Data.DataManagers;
+
+namespace FenviTec.ParkAndPower.Common.DataManagers
+{
+    public class EmPeoplePandP : EmPeople
+    {
+        public PeoplePerson SelectPersonByRfidAndPin(string rfidNo, string pinNo)
+        {
+            return SelectPersonByRfiDorMobileAndPin(rfidNo, null, pinNo);
+        }
+
+        public PeoplePerson SelectPersonByMobileNoAndPin(string mobileNo, string pinNo)
+        {
+            return SelectPersonByRfiDorMobileAndPin(null, mobileNo, pinNo);
+        }
+
+        public PeoplePerson SelectPersonByRfiDorMobileAndPin(string rfidNo, string mobileNo, string pinNo)
+        {
+            var messageManager = new EmUserMessages();
+
+            // Find User record.
+            if (!string.IsNullOrEmpty(rfidNo))
+            {
+                Child = SelectPersonByRfid(rfidNo);
+                if (Child == null)
+                {
+                    Message = messageManager.SelectMessageByKey("RFIDNoMatch");
+                    return null;
+                }
+            }
+            else
+            {
+                Child = SelectPersonByMobileNo(mobileNo);
+                if (Child == null)
+                {
+                    Message = messageManager.SelectMessageByKey("MobileNoNoMatch");
+                    return null;
+                }
+            }
+
+            // TEST PIN only if we have a record for the Person.
+            if (Child != null)
+            {
+                // Generate PIN hash
+                var necessaryHash = System.Web.Security.FormsAuthentication.HashPasswordForStoringInConfigFile(Child.Seed + pinNo, System.Configuration.ConfigurationManager.AppSettings["Hash_Algorithm"]);
+
+                if (Child.PIN == necessaryHash)
+                {
+                    if (Child.Active == true)
+                        return Child;
+                    Message = messageManager.SelectMessageByKey("AccountInactive");
+                    return null;
+                }
+
+                Message = messageManager.SelectMessageByKey("PINNoMatch");
+                return null;
+
+            }
+
+            Message = messageManager.SelectMessageByKey("RFIDMobileNoNoMatch");
+            return null;
+        }
+    }
+}
