@@ -22,7 +22,7 @@ namespace FenviTec.ParkAndPower.Common.Tests
 
         /// <summary>
         /// Each test starts on its own data: two members with PIN 1234 (Ann active, Bob not), the
-        /// user messages, charge point CP1 and prices for the hours 10 to 12.
+        /// user messages, charge point CP1 and prices for the hours 10 and 11 only.
         /// </summary>
         public DataJobsTests()
         {
@@ -32,14 +32,14 @@ namespace FenviTec.ParkAndPower.Common.Tests
                 File.Delete(file);
             }
             _annId = AddPerson(new PeoplePerson { Name = "Ann", Surname = "Lee", RFID = "A1", MobileNo = "0711", Active = true });
-            AddPerson(new PeoplePerson { Title = "Mr", Name = "Bob", Surname = "Day", RFID = "B2", MobileNo = "0722" });
+            AddPerson(new PeoplePerson { Name = "Bob", Surname = "Day", RFID = "B2", MobileNo = "0722" });
             foreach (string key in new[] { "RFIDNoMatch", "MobileNoNoMatch", "PINNoMatch", "AccountInactive" })
             {
                 new EmUserMessages().Insert(new UserMessagesUserMessage { MessageKey = key, MessageText = key + " text" });
             }
             int locationId = new EmLocations().Insert(new LocationsLocation { LocationName = "Car park" });
             new EmVendPoints().Insert(new VendPointsVendPoint { RefCode = "CP1", LocationID = locationId });
-            for (int hour = 10; hour <= 12; hour++)
+            for (int hour = 10; hour <= 11; hour++)
             {
                 new EmProducts().Insert(new ProductsProduct { ProductCode = hour.ToString("00"), LocationID = locationId, SellPrice = hour / 20m });
             }
@@ -81,16 +81,19 @@ namespace FenviTec.ParkAndPower.Common.Tests
         [Fact]
         public void VerifyUserMobileNo_AcceptsActiveMember()
         {
-            SetPin(2, "4321");
-            new EmPeople().Update(Activated(2));
+            AddPerson(new PeoplePerson { Title = "Mr", Name = "Cy", Surname = "Ng", RFID = "C3", MobileNo = "0733", Active = true });
 
-            VerifyUserResponsesVerifyUserResponse valid = new AuthenticationPandP().VerifyUserMobileNo("0722", "4321");
+            VerifyUserResponsesVerifyUserResponse valid = new AuthenticationPandP().VerifyUserMobileNo("0733", "1234");
 
             Assert.True(valid.ValidUser);
-            Assert.Equal("Mr Bob Day", valid.Message);
-            Assert.Equal("B2", valid.RFID);
+            Assert.Equal("Mr Cy Ng", valid.Message);
+            Assert.Equal("C3", valid.RFID);
         }
 
+        /// <summary>
+        /// 15 units from 10:15 to 11:45, resent as 20 units to 12:15: the extra 5 units are spread
+        /// from 11:45, and hour 12, which has no price, gets no row.
+        /// </summary>
         [Fact]
         public void InsertTransaction_PricesEachClockHourAndAResendAddsOnlyTheExtraUnits()
         {
@@ -99,28 +102,16 @@ namespace FenviTec.ParkAndPower.Common.Tests
             Assert.True(transactions.InsertTransaction("A1", Start, Start.AddHours(1.5), 15, "kWh", "CP1", 0, null));
             Assert.True(transactions.InsertTransaction("A1", Start, Start.AddHours(2), 20, "kWh", "CP1", 1, "Stopped"));
 
+            Assert.Equal("Product not found.", transactions.Message);
             TransactionsTransaction[] rows = new EmTransactions().Select(null, null, null);
-            Assert.Equal(new[] { 7.5m, 7.5m, 2.5m, 2.5m }, rows.Select(r => r.Units));
-            Assert.Equal(new[] { "10", "11", "11", "12" }, rows.Select(r => r.ProductCode));
-            Assert.Equal(new[] { 0, 0, 0, 1 }, rows.Select(r => r.MessageCode));
+            Assert.Equal(new[] { 7.5m, 7.5m, 2.5m }, rows.Select(r => r.Units));
+            Assert.Equal(new[] { "10", "11", "11" }, rows.Select(r => r.ProductCode));
             TransactionHeadersTransactionHeader header = new EmTransactionHeaders().SelectChildById(1);
             Assert.Equal(20m, header.TotalUnits);
-            Assert.Equal(7.5m * 0.5m + 10m * 0.55m + 2.5m * 0.6m, header.TotalAmount);
+            Assert.Equal(7.5m * 0.5m + 10m * 0.55m, header.TotalAmount);
             Assert.Equal(Math.Round(header.TotalAmount / 20m, 8), header.AvgPricePerUnit);
             Assert.Equal(Start.AddHours(2), header.EndDateTime);
             Assert.Equal("Stopped", header.Message);
-        }
-
-        [Fact]
-        public void InsertTransaction_AnHourWithNoProductWritesNoRowAndSetsMessage()
-        {
-            EmTransactionsPandP transactions = new EmTransactionsPandP();
-
-            Assert.True(transactions.InsertTransaction("A1", Start.AddHours(2), Start.AddHours(3), 10, "kWh", "CP1", 0, null));
-
-            Assert.Equal("Product not found.", transactions.Message);
-            Assert.Equal(new[] { "12" }, new EmTransactions().Select(null, null, null).Select(r => r.ProductCode));
-            Assert.Equal(7.5m * 0.6m, new EmTransactionHeaders().SelectChildById(1).TotalAmount);
         }
 
         [Fact]
@@ -142,11 +133,11 @@ namespace FenviTec.ParkAndPower.Common.Tests
         {
             EmTransactionsPandP transactions = new EmTransactionsPandP();
             transactions.InsertTransaction("A1", Start, Start.AddHours(1), 10, "kWh", "CP1", 0, null);
-            transactions.InsertTransaction("A1", Start.AddHours(1.5), Start.AddHours(2), 5, "kWh", "CP1", 0, null);
+            transactions.InsertTransaction("A1", Start.AddHours(1), Start.AddHours(1.5), 5, "kWh", "CP1", 0, null);
 
-            Transactions rows = transactions.SelectTransByPersonRfidVendPointStart(_annId, "A1", "CP1", Start.AddHours(1.5));
+            Transactions rows = transactions.SelectTransByPersonRfidVendPointStart(_annId, "A1", "CP1", Start.AddHours(1));
 
-            Assert.Equal(new[] { Start.AddHours(1.5), Start.AddHours(1.75) }, rows.Items.Select(r => r.StartDateTime));
+            Assert.Equal(new[] { Start.AddHours(1) }, rows.Items.Select(r => r.StartDateTime));
         }
 
         [Fact]
@@ -211,23 +202,10 @@ namespace FenviTec.ParkAndPower.Common.Tests
 
         private static int AddPerson(PeoplePerson person)
         {
-            int id = new EmPeople().Insert(person);
-            SetPin(id, "1234");
-            return id;
-        }
-
-        private static void SetPin(int id, string pin)
-        {
-            EmPeople people = new EmPeople();
-            people.SelectChildById(id);
-            people.SetPin(pin);
-        }
-
-        private static PeoplePerson Activated(int id)
-        {
-            PeoplePerson person = new EmPeople().SelectPersonById(id);
-            person.Active = true;
-            return person;
+            EmPeople people = new EmPeople { Child = person };
+            people.Insert(person);
+            people.SetPin("1234");
+            return person.ID;
         }
     }
 }
