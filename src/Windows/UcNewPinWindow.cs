@@ -51,9 +51,7 @@ namespace FenviTec.ParkAndPower.Common.Windows
             string subject = _messageEntityManager.SelectPersonalisedMessageByKey("NewPinEmailSubject", person);
             if (string.IsNullOrEmpty(subject))
             {
-                // The default subject has no space before the domain name, so the two run
-                // together.
-                subject = "New PIN for" + domainName;
+                subject = "New PIN for " + domainName;
             }
             string text = _messageEntityManager.SelectPersonalisedMessageByKey("NewPinEmailText", person);
             if (string.IsNullOrEmpty(text))
