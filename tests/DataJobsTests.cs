@@ -26,8 +26,8 @@ namespace FenviTec.ParkAndPower.Common.Tests
         /// </summary>
         public DataJobsTests()
         {
-            Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data"));
-            foreach (string file in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data")))
+            string dataFolder = Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data")).FullName;
+            foreach (string file in Directory.GetFiles(dataFolder))
             {
                 File.Delete(file);
             }

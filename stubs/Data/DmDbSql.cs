@@ -108,10 +108,11 @@ namespace FenviTec.Publisher.Data
             {
                 command.ExecuteNonQuery();
             }
-            foreach (TChild child in new EmBase<T, TChild>().SelectChildrenByFilterExpressions(null).Items)
+            using (SqliteCommand command = new SqliteCommand("INSERT INTO " + table + " VALUES (@" + string.Join(", @", columns) + ")", connection))
             {
-                using (SqliteCommand command = new SqliteCommand("INSERT INTO " + table + " VALUES (@" + string.Join(", @", columns) + ")", connection))
+                foreach (TChild child in new EmBase<T, TChild>().SelectChildrenByFilterExpressions(null).Items)
                 {
+                    command.Parameters.Clear();
                     for (int i = 0; i < properties.Length; i++)
                     {
                         command.Parameters.AddWithValue("@" + columns[i], ToSqlValue(properties[i].GetValue(child)));

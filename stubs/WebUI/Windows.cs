@@ -4,6 +4,7 @@
 using System;
 using System.Collections;
 using System.Globalization;
+using System.Reflection;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using FenviTec.Publisher.Data.DataEntities;
@@ -72,7 +73,7 @@ namespace FenviTec.Publisher.WebUI.Windows
             TChild child = manager.SelectChildById(id);
             foreach (DictionaryEntry value in values)
             {
-                var property = typeof(TChild).GetProperty((string)value.Key);
+                PropertyInfo property = typeof(TChild).GetProperty((string)value.Key);
                 property.SetValue(child, Convert.ChangeType(value.Value, property.PropertyType, CultureInfo.CurrentCulture));
             }
             return manager.Update(child);
