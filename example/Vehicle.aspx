@@ -31,7 +31,7 @@
     <div>Make <asp:TextBox ID="VehicleMakeTextBox" runat="server" /></div>
     <div>Model <asp:TextBox ID="VehicleModelTextBox" runat="server" /></div>
     <div>Year <asp:TextBox ID="YearOfProductionTextBox" runat="server" />
-        <asp:RangeValidator ID="YearOfProductionRanVal" runat="server" ControlToValidate="YearOfProductionTextBox" Type="Integer" MinimumValue="1900" ErrorMessage="Year between " EnableViewState="false" /></div>
+        <asp:RangeValidator ID="YearOfProductionRanVal" runat="server" ControlToValidate="YearOfProductionTextBox" Type="Integer" MinimumValue="1900" ErrorMessage="Year between " /></div>
     <div>Registration <asp:TextBox ID="RegistrationNoTextBox" runat="server" /></div>
     <asp:Button ID="SubmitButton" runat="server" Text="Save" OnClick="Submit" />
     <p>State: <%= _window.CurrentFormState %></p>

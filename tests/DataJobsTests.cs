@@ -92,7 +92,8 @@ namespace FenviTec.ParkAndPower.Common.Tests
 
         /// <summary>
         /// 15 units from 10:15 to 11:45, resent as 20 units to 12:15: the extra 5 units are spread
-        /// from 11:45, and hour 12, which has no price, gets no row.
+        /// from 11:45, and hour 12, which has no price, gets no row. A resend with the same end and
+        /// a session of zero units are stored too.
         /// </summary>
         [Fact]
         public void InsertTransaction_PricesEachClockHourAndAResendAddsOnlyTheExtraUnits()
@@ -101,9 +102,11 @@ namespace FenviTec.ParkAndPower.Common.Tests
 
             Assert.True(transactions.InsertTransaction("A1", Start, Start.AddHours(1.5), 15, "kWh", "CP1", 0, null));
             Assert.True(transactions.InsertTransaction("A1", Start, Start.AddHours(2), 20, "kWh", "CP1", 1, "Stopped"));
+            Assert.True(transactions.InsertTransaction("A1", Start, Start.AddHours(2), 20, "kWh", "CP1", 1, "Stopped"));
+            Assert.True(transactions.InsertTransaction("B2", Start.AddDays(1), Start.AddDays(1).AddHours(1), 0, "kWh", "CP1", 0, null));
 
             Assert.Equal("Product not found.", transactions.Message);
-            TransactionsTransaction[] rows = new EmTransactions().Select(null, null, null);
+            TransactionsTransaction[] rows = new EmTransactions().Select(null, null, "PersonID=" + _annId);
             Assert.Equal(new[] { 7.5m, 7.5m, 2.5m }, rows.Select(r => r.Units));
             Assert.Equal(new[] { "10", "11", "11" }, rows.Select(r => r.ProductCode));
             TransactionHeadersTransactionHeader header = new EmTransactionHeaders().SelectChildById(1);
@@ -128,16 +131,27 @@ namespace FenviTec.ParkAndPower.Common.Tests
             Assert.Empty(new EmTransactionHeaders().Select(null, null, null));
         }
 
+        /// <summary>
+        /// Also in summer where the clock keeps daylight saving time.
+        /// </summary>
         [Fact]
         public void SelectTransByPersonRfidVendPointStart_FindsTheRowsOfOneSession()
         {
             EmTransactionsPandP transactions = new EmTransactionsPandP();
             transactions.InsertTransaction("A1", Start, Start.AddHours(1), 10, "kWh", "CP1", 0, null);
             transactions.InsertTransaction("A1", Start.AddHours(1), Start.AddHours(1.5), 5, "kWh", "CP1", 0, null);
+            string timeZone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "Europe/Berlin");
+            TimeZoneInfo.ClearCachedData();
+            DateTime summer = new DateTime(2026, 7, 1, 10, 15, 0);
+            transactions.InsertTransaction("A1", summer, summer.AddHours(1), 10, "kWh", "CP1", 0, null);
+            Environment.SetEnvironmentVariable("TZ", timeZone);
+            TimeZoneInfo.ClearCachedData();
 
             Transactions rows = transactions.SelectTransByPersonRfidVendPointStart(_annId, "A1", "CP1", Start.AddHours(1));
 
             Assert.Equal(new[] { Start.AddHours(1) }, rows.Items.Select(r => r.StartDateTime));
+            Assert.Equal(new[] { summer, summer.Date.AddHours(11) }, transactions.SelectTransByPersonRfidVendPointStart(_annId, "A1", "CP1", summer).Items.Select(r => r.StartDateTime));
         }
 
         [Fact]

@@ -19,9 +19,13 @@ namespace FenviTec.ParkAndPower.Common.Tests
             _site = site;
         }
 
+        /// <summary>
+        /// Bob has signed in before but has no PIN yet, so no old PIN is asked the first time.
+        /// </summary>
         [Fact]
         public void ChangePin_FirstWithoutTheOldPinThenWithIt()
         {
+            _site.SignIn("0722");
             Browser bob = _site.SignIn("0722");
             Assert.DoesNotContain("OldPinField", bob.Get("ChangePin.aspx"));
             Assert.Contains("State: saved", bob.Submit("PinField", "2468", "SubmitButton", "Save"));

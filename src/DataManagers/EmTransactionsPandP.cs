@@ -33,16 +33,6 @@ namespace FenviTec.ParkAndPower.Common.DataManagers
         /// </summary>
         public bool InsertTransaction(string rfidNo, DateTime originalStartDateTime, DateTime newEndDateTime, decimal newTotalUnits, string unit, string vendPointRefCode, int reasonCode, string reason)
         {
-            // Times that fall in daylight saving are converted to UTC so that later lookups on the
-            // original start time match what was stored.
-            if (originalStartDateTime.IsDaylightSavingTime() && originalStartDateTime != originalStartDateTime.ToUniversalTime())
-            {
-                originalStartDateTime = originalStartDateTime.ToUniversalTime();
-            }
-            if (newEndDateTime.IsDaylightSavingTime() && newEndDateTime != newEndDateTime.ToUniversalTime())
-            {
-                newEndDateTime = newEndDateTime.ToUniversalTime();
-            }
             Child = new TransactionsTransaction();
             EmProducts prodManager = new EmProducts();
             EmPeople personManager = new EmPeople();
@@ -126,13 +116,16 @@ namespace FenviTec.ParkAndPower.Common.DataManagers
                     };
             }
 
-            // Average the units over the period to get an hourly rate.
-            decimal unitsPerHour = additionalUnits / GetDateDiffAsDecimalHour(transactionStartDateTime, newEndDateTime);
+            // Average the units over the period to get an hourly rate; a resend with the same end
+            // time has no period left and adds no units to the rows.
+            decimal hours = GetDateDiffAsDecimalHour(transactionStartDateTime, newEndDateTime);
+            decimal unitsPerHour = hours != 0 ? additionalUnits / hours : 0;
             decimal additionalAmount = 0;
             // The loop walks every calendar day from start to end and, within each day, every
             // clock hour. The first and last hours are cut to the real start and end times, so
-            // those rows carry part-hour units.
-            for (DateTime day = transactionStartDateTime.Date; day <= newEndDateTime.Date; day = day.AddDays(1))
+            // those rows carry part-hour units. An end on the hour closes the hour before it.
+            DateTime lastHourDateTime = newEndDateTime.AddTicks(-1);
+            for (DateTime day = transactionStartDateTime.Date; day <= lastHourDateTime.Date; day = day.AddDays(1))
             {
                 int chargeReasonCode = 0;
                 string chargeReason = null;
@@ -142,9 +135,9 @@ namespace FenviTec.ParkAndPower.Common.DataManagers
                     startHour = transactionStartDateTime.Hour;
                 }
                 int endHour = 23;
-                if (day == newEndDateTime.Date)
+                if (day == lastHourDateTime.Date)
                 {
-                    endHour = newEndDateTime.Hour;
+                    endHour = lastHourDateTime.Hour;
                 }
                 for (int hour = startHour; hour <= endHour; hour++)
                 {
@@ -156,7 +149,7 @@ namespace FenviTec.ParkAndPower.Common.DataManagers
                     DateTime endDateTime = day.AddHours(hour + 1);
                     // Only the final hour's row carries the reason code and message; the earlier
                     // rows get zero and null.
-                    if (day == newEndDateTime.Date && hour == newEndDateTime.Hour)
+                    if (day == lastHourDateTime.Date && hour == lastHourDateTime.Hour)
                     {
                         endDateTime = newEndDateTime;
                         chargeReasonCode = reasonCode;
@@ -185,9 +178,9 @@ namespace FenviTec.ParkAndPower.Common.DataManagers
                 }
             }
             // The amount accumulates across resends. The average is taken over the new total
-            // units, so a total of zero units would throw here.
+            // units; a total of zero units has an average of zero.
             header.TotalAmount = header.TotalAmount + additionalAmount;
-            header.AvgPricePerUnit = Math.Round(header.TotalAmount / newTotalUnits, DecimalPrecision);
+            header.AvgPricePerUnit = newTotalUnits != 0 ? Math.Round(header.TotalAmount / newTotalUnits, DecimalPrecision) : 0;
             if (_headerManager.UpdateOrInsertChild(header) <= 0)
             {
                 return false;
@@ -311,8 +304,7 @@ namespace FenviTec.ParkAndPower.Common.DataManagers
         }
 
         /// <summary>
-        /// Hours as a decimal from whole seconds, for example 5400 seconds gives 1.5. A zero span
-        /// makes the caller divide by zero.
+        /// Hours as a decimal from whole seconds, for example 5400 seconds gives 1.5.
         /// </summary>
         private static decimal GetDateDiffAsDecimalHour(DateTime startDateTime, DateTime endDateTime)
         {

@@ -73,7 +73,7 @@ namespace FenviTec.ParkAndPower.Common.Windows
                     var sanitisedOldPinField = HttpContext.Current.Server.HtmlEncode(OldPinField.Text);
                     var sanitisedPinField = HttpContext.Current.Server.HtmlEncode(PinField.Text);
 
-                    if (person.NoTimesLoggedIn > 1)
+                    if (!string.IsNullOrEmpty(person.PIN))
                     {
                         if (!string.IsNullOrEmpty(sanitisedOldPinField) && !string.IsNullOrEmpty(sanitisedPinField) &&
                             _personManager.SetPinCheckOld(sanitisedOldPinField, sanitisedPinField))

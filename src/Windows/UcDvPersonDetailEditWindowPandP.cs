@@ -17,7 +17,7 @@ namespace FenviTec.ParkAndPower.Common.Windows
         protected override void DvControlItemUpdating(object sender, DetailsViewUpdateEventArgs e)
         {
             var personManager = new EmPeople();
-            var newRfid = HttpContext.Current.Server.HtmlEncode(e.NewValues[RfidKey].ToString());
+            var newRfid = HttpContext.Current.Server.HtmlEncode(e.NewValues[RfidKey] as string);
 
             if (personManager.RfidInUse(SelectedValue, newRfid))
             {

@@ -19,7 +19,7 @@ namespace FenviTec.ParkAndPower.Common.Windows
         {
             var personManager = new EmPeople();
             
-            var newRfid = HttpContext.Current.Server.HtmlEncode(((IDictionary)e.NewValues)[RfidKey].ToString());
+            var newRfid = HttpContext.Current.Server.HtmlEncode(((IDictionary)e.NewValues)[RfidKey] as string);
             if (!personManager.RfidInUse((int) ((IDictionary) e.Keys)[Em.IdFieldName], newRfid))
             {
                 return;

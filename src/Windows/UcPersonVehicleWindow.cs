@@ -121,10 +121,12 @@ namespace FenviTec.ParkAndPower.Common.Windows
 
         /// <summary>
         /// The maximum is the current year, so a vehicle dated next year is rejected. The error
-        /// message is appended to on each call, and the minimum comes from the validator's markup.
+        /// message, kept out of view state, is appended to the markup's on each call, and the
+        /// minimum comes from the validator's markup.
         /// </summary>
         private void SetYearOfProductionRange()
         {
+            YearOfProductionRanVal.EnableViewState = false;
             string maxValue = DateTime.Now.Year.ToString();
             YearOfProductionRanVal.MaximumValue = maxValue;
             YearOfProductionRanVal.ErrorMessage += YearOfProductionRanVal.MinimumValue + " and ";
