@@ -7,15 +7,15 @@ namespace FenviTec.ParkAndPower.Common.DataManagers
     {
         public PeoplePerson SelectPersonByRfidAndPin(string rfidNo, string pinNo)
         {
-            return SelectPersonByRfiDorMobileAndPin(rfidNo, null, pinNo);
+            return SelectPersonByRfidOrMobileNoAndPin(rfidNo, null, pinNo);
         }
 
         public PeoplePerson SelectPersonByMobileNoAndPin(string mobileNo, string pinNo)
         {
-            return SelectPersonByRfiDorMobileAndPin(null, mobileNo, pinNo);
+            return SelectPersonByRfidOrMobileNoAndPin(null, mobileNo, pinNo);
         }
 
-        public PeoplePerson SelectPersonByRfiDorMobileAndPin(string rfidNo, string mobileNo, string pinNo)
+        public PeoplePerson SelectPersonByRfidOrMobileNoAndPin(string rfidNo, string mobileNo, string pinNo)
         {
             var messageManager = new EmUserMessages();
 
@@ -43,9 +43,9 @@ namespace FenviTec.ParkAndPower.Common.DataManagers
             if (Child != null)
             {
                 // Generate PIN hash
-                var necessaryHash = System.Web.Security.FormsAuthentication.HashPasswordForStoringInConfigFile(Child.Seed + pinNo, System.Configuration.ConfigurationManager.AppSettings["Hash_Algorithm"]);
+                var pinHash = System.Web.Security.FormsAuthentication.HashPasswordForStoringInConfigFile(Child.Seed + pinNo, System.Configuration.ConfigurationManager.AppSettings["Hash_Algorithm"]);
 
-                if (Child.PIN == necessaryHash)
+                if (Child.PIN == pinHash)
                 {
                     if (Child.Active == true)
                         return Child;

@@ -55,8 +55,8 @@ namespace FenviTec.ParkAndPower.Common.DataManagers
             string locationName = location != null ? location.LocationName : string.Empty;
             // The duration is rounded to whole seconds, so a gap under half a second counts as
             // zero and is rejected.
-            double actualTrueDateTimeDiff = Math.Round(newEndDateTime.Subtract(originalStartDateTime).TotalSeconds, 0);
-            if (actualTrueDateTimeDiff <= 0)
+            double durationSeconds = Math.Round(newEndDateTime.Subtract(originalStartDateTime).TotalSeconds, 0);
+            if (durationSeconds <= 0)
             {
                 Message = "Start time must be earlier than end time by more than a second.";
                 return false;
