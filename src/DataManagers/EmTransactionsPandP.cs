@@ -165,8 +165,7 @@ namespace FenviTec.ParkAndPower.Common.DataManagers
                     {
                         additionalAmount += unitsUsed * product.SellPrice;
                        
-                        bool res = AddTransactionDetail(header.InvoiceNo, person, header.CustRefNo, header.StartDateTime, startDateTime, endDateTime, product, unitsUsed, unit, vendPointRefCode, vendPoint.LocationID, chargeReasonCode, chargeReason);
-                        if(!res)
+                        if (!AddTransactionDetail(header.InvoiceNo, person, header.CustRefNo, header.StartDateTime, startDateTime, endDateTime, product, unitsUsed, unit, vendPointRefCode, vendPoint.LocationID, chargeReasonCode, chargeReason))
                         {
                             Message = "Transaction Detail Insert failed.";
                         }

@@ -1,4 +1,3 @@
-using System.Collections;
 using FenviTec.Publisher.Data.DataManagers;
 using FenviTec.Publisher.WebUI.Windows;
 using System.Web;
@@ -19,8 +18,8 @@ namespace FenviTec.ParkAndPower.Common.Windows
         {
             var personManager = new EmPeople();
             
-            var newRfid = HttpContext.Current.Server.HtmlEncode(((IDictionary)e.NewValues)[RfidKey] as string);
-            if (!personManager.RfidInUse((int) ((IDictionary) e.Keys)[Em.IdFieldName], newRfid))
+            var newRfid = HttpContext.Current.Server.HtmlEncode(e.NewValues[RfidKey] as string);
+            if (!personManager.RfidInUse((int) e.Keys[Em.IdFieldName], newRfid))
             {
                 return;
             }
