@@ -1,3 +1,4 @@
+using FenviTec.ParkAndPower.Common.Keys;
 using FenviTec.Publisher.Data.DataEntities;
 using FenviTec.Publisher.Data.DataManagers;
 
@@ -25,7 +26,7 @@ namespace FenviTec.ParkAndPower.Common.DataManagers
                 Child = SelectPersonByRfid(rfidNo);
                 if (Child == null)
                 {
-                    Message = messageManager.SelectMessageByKey("RFIDNoMatch");
+                    Message = messageManager.SelectMessageByKey(UserMessageKeysPandP.RFIDNoMatch);
                     return null;
                 }
             }
@@ -34,7 +35,7 @@ namespace FenviTec.ParkAndPower.Common.DataManagers
                 Child = SelectPersonByMobileNo(mobileNo);
                 if (Child == null)
                 {
-                    Message = messageManager.SelectMessageByKey("MobileNoNoMatch");
+                    Message = messageManager.SelectMessageByKey(UserMessageKeysPandP.MobileNoNoMatch);
                     return null;
                 }
             }
@@ -53,12 +54,12 @@ namespace FenviTec.ParkAndPower.Common.DataManagers
                     return null;
                 }
 
-                Message = messageManager.SelectMessageByKey("PINNoMatch");
+                Message = messageManager.SelectMessageByKey(UserMessageKeysPandP.PINNoMatch);
                 return null;
 
             }
 
-            Message = messageManager.SelectMessageByKey("RFIDMobileNoNoMatch");
+            Message = messageManager.SelectMessageByKey(UserMessageKeysPandP.RFIDMobileNoNoMatch);
             return null;
         }
     }

@@ -1,6 +1,7 @@
 using System;
 using System.Configuration;
 using System.Text;
+using FenviTec.ParkAndPower.Common.Keys;
 using FenviTec.Publisher.Data.DataEntities;
 using FenviTec.Publisher.Data.DataManagers;
 using FenviTec.Publisher.WebUI.Controllers;
@@ -48,12 +49,12 @@ namespace FenviTec.ParkAndPower.Common.Windows
         private bool SendNewPin(PeoplePerson person, string pin)
         {
             string domainName = ConfigurationManager.AppSettings["Domain_Name"];
-            string subject = _messageEntityManager.SelectPersonalisedMessageByKey("NewPinEmailSubject", person);
+            string subject = _messageEntityManager.SelectPersonalisedMessageByKey(UserMessageKeysPandP.NewPinEmailSubject, person);
             if (string.IsNullOrEmpty(subject))
             {
                 subject = "New PIN for " + domainName;
             }
-            string text = _messageEntityManager.SelectPersonalisedMessageByKey("NewPinEmailText", person);
+            string text = _messageEntityManager.SelectPersonalisedMessageByKey(UserMessageKeysPandP.NewPinEmailText, person);
             if (string.IsNullOrEmpty(text))
             {
                 text = GetDefaultNewPinEmail(person, pin);
@@ -71,7 +72,7 @@ namespace FenviTec.ParkAndPower.Common.Windows
         /// </summary>
         private string GetHtmlNewPinEmail(PeoplePerson person, string pin)
         {
-            string html = _messageEntityManager.SelectPersonalisedTemplateMessageByKey("NewPinEmailHTML", person);
+            string html = _messageEntityManager.SelectPersonalisedTemplateMessageByKey(UserMessageKeysPandP.NewPinEmailHTML, person);
             if (!string.IsNullOrEmpty(html))
             {
                 html = html.Replace("{PIN}", pin);

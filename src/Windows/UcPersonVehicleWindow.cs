@@ -39,7 +39,7 @@ namespace FenviTec.ParkAndPower.Common.Windows
         public override void OnInit(object sender, EventArgs e)
         {
             base.OnInit(sender, e);
-            PopulateDropDownListFromFormVal(VehicleTypeDropDownList, "VehicleType", DropDownFirstText, string.Empty);
+            PopulateDropDownListFromFormVal(VehicleTypeDropDownList, FormValidationKeysPandP.VehicleType, DropDownFirstText, string.Empty);
         }
 
         /// <summary>
