@@ -13,7 +13,7 @@ using Xunit;
 namespace FenviTec.ParkAndPower.Common.Tests
 {
     /// <summary>
-    /// The charge-point jobs J1-J5, in-process on the App_Data folder under the test's base folder.
+    /// The charge-point jobs, in-process on the App_Data folder under the test's base folder.
     /// </summary>
     public class DataJobsTests
     {

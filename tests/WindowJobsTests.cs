@@ -7,7 +7,7 @@ using Xunit;
 namespace FenviTec.ParkAndPower.Common.Tests
 {
     /// <summary>
-    /// The window jobs J6-J11 through the example site and its seed data, each on its own member.
+    /// The window jobs through the example site and its seed data, each on its own member.
     /// </summary>
     [Collection("Example site")]
     public class WindowJobsTests
